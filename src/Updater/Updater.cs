@@ -1,0 +1,55 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Reflection;
+
+
+namespace LeagueOfSinged.Updater
+{
+    public class Updater
+    {
+        static string currentVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+
+        static void Update()
+        {
+            ProcessStartInfo Info = new ProcessStartInfo();
+            Info.FileName = "LOS Updater.exe";
+            Process.Start(Info);
+
+        }
+        public static void Check()
+        {
+
+
+            using (WebClient client = new WebClient())
+            {
+                client.DownloadFile("https://updates.example/version.json", "version.json");
+
+            };
+
+            string updateVersion = GetNewVersion();
+
+            if (currentVersion != updateVersion)
+            {
+
+                Update();
+                Environment.Exit(1);
+            }
+
+        }
+        static string GetNewVersion()
+        {
+            string json = File.ReadAllText("version.json");
+
+            JObject version = JObject.Parse(json);
+
+            return version["version"].ToString();
+
+        }
+
+
+    }
+}
