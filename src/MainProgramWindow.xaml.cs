@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace LeagueOfSinged
+{
+    public partial class MainProgramWindow : Window
+    {
+        public MainProgramWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
