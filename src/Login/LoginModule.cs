@@ -15,7 +15,9 @@ namespace LeagueOfSinged.Login
     {
         static public string connectionString;
 
-        static public string emc = "ENCRYPTED_CONNECTION_STRING_PLACEHOLDER";
+        static public string emc = "IDycIWjaaGprQjQuYKN5CBFUdTtJWI6d2yWNDXj8+jVOAzCpm6SYZTkjghwC0/xCm9UgnQLckwL6QSIchsNaW+yMPKACsYGrDzVYOu3J2ck0wPmpS+5EvNfeKJ7njIUhQjysQqrmNR1QBdG0MtN4TfMWeK0uXJ83mlRFCpRzQOOJuTwufF5Juf38GcYMCs2y";
+
+        static public string ipUrl = "https://api.myip.com/";
 
         static public String Decrypt(string cipherText, string key)
         {
@@ -121,7 +123,7 @@ namespace LeagueOfSinged.Login
         {
             using (WebClient client = new WebClient())
             {
-                string json = client.DownloadString("https://api.myip.com/");
+                string json = client.DownloadString(ipUrl);
 
                 JObject IP = JObject.Parse(json);
 
