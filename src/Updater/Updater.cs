@@ -11,6 +11,8 @@ namespace LeagueOfSinged.Updater
 {
     public class Updater
     {
+        public static string versionUrl = "http://localhost:8000/version.json";
+
         static string currentVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
         static void Update()
@@ -26,7 +28,7 @@ namespace LeagueOfSinged.Updater
 
             using (WebClient client = new WebClient())
             {
-                client.DownloadFile("https://updates.example/version.json", "version.json");
+                client.DownloadFile(versionUrl, "version.json");
 
             };
 
