@@ -69,7 +69,8 @@ def run(database, statement, values):
             if value is None:
                 reply += b'\xff\xff'
             else:
-                reply += struct.pack('<H', len(text(str(value)))) + text(str(value))
+                encoded = text(str(value))
+                reply += struct.pack('<H', len(encoded)) + encoded
     return reply + done(0x10, len(rows))
 
 
