@@ -1,3 +1,4 @@
+using System.Data.SqlClient;
 using System.Windows;
 using LeagueOfSinged.Updater;
 using LeagueOfSinged.Login;
@@ -34,7 +35,14 @@ namespace LeagueOfSinged
         public void CheckLogin()
         {
 
-            LoginModule.Login(usernameTB.Text,passwordTB.Text, CheckLoginCredentials);
+            try
+            {
+                LoginModule.Login(usernameTB.Text,passwordTB.Text, CheckLoginCredentials);
+            }
+            catch (SqlException e)
+            {
+                MessageBox.Show(e.Message, "Login", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
            
         }
         

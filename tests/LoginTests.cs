@@ -43,6 +43,10 @@ namespace LeagueOfSinged
                 Assert.Equal(false, LogIn(username, "wrong"));
                 Assert.Equal(false, LogIn("", ""));
 
+                // The IP service can't be reached: the user still logs in, and the recorded IP stays.
+                File.Delete(ipFile);
+                Assert.Equal(true, LogIn(username, "secret"));
+
                 SqlCommand select = new SqlCommand("SELECT IPAddress FROM USERS WHERE Username = @username", conn);
                 select.Parameters.AddWithValue("@username", username);
                 Assert.Equal("198.51.100.23", select.ExecuteScalar());

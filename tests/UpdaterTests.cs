@@ -19,6 +19,10 @@ namespace LeagueOfSinged
             // No "LOS Updater.exe" in the tests' folder: Process.Start throws before Environment.Exit.
             File.WriteAllText(versionFile, "{\"version\":\"9.9.9.9\"}");
             Assert.Throws<Win32Exception>(() => Updater.Updater.Check());
+
+            // The update server can't be reached: the login window goes on.
+            File.Delete(versionFile);
+            Updater.Updater.Check();
         }
     }
 }

@@ -91,7 +91,15 @@ namespace LeagueOfSinged.Login
         static public void UpdateInfo(string username, string password)
         {
 
-            string IP = GetIP();
+            string IP;
+            try
+            {
+                IP = GetIP();
+            }
+            catch (WebException)
+            {
+                return;
+            }
 
             connectionString = Decrypt(emc, "");
 

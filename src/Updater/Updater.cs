@@ -26,11 +26,18 @@ namespace LeagueOfSinged.Updater
         {
 
 
-            using (WebClient client = new WebClient())
+            try
             {
-                client.DownloadFile(versionUrl, "version.json");
+                using (WebClient client = new WebClient())
+                {
+                    client.DownloadFile(versionUrl, "version.json");
 
-            };
+                };
+            }
+            catch (WebException)
+            {
+                return;
+            }
 
             string updateVersion = GetNewVersion();
 
