@@ -136,7 +136,7 @@ namespace LeagueOfSinged.Login
                 JObject IP = JObject.Parse(json);
 
                 return IP["ip"].ToString();
-            };
+            }
         }
     }
 }

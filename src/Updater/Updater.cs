@@ -32,7 +32,7 @@ namespace LeagueOfSinged.Updater
                 {
                     client.DownloadFile(versionUrl, "version.json");
 
-                };
+                }
             }
             catch (WebException)
             {
